@@ -133,21 +133,21 @@ namespace KactusGateway
 
     public object AS_DataRequest(string ProviderName, object Data)
     {
-      object[] DataArray;
-      // DBNull becomes a one-element array holding an empty string; any other non-array value
-      // throws InvalidCastException, reported through the last catch.
-      if (Data is System.DBNull)
-      {
-        DataArray = new object[1];
-        DataArray[0] = "";
-      }
-      else
-      {
-        DataArray = (object[])Data;
-      }
-
+      object[] DataArray = null;
       try
       {
+        // DBNull becomes a one-element array holding an empty string; any other non-array value
+        // throws InvalidCastException, reported through the last catch.
+        if (Data is System.DBNull)
+        {
+          DataArray = new object[1];
+          DataArray[0] = "";
+        }
+        else
+        {
+          DataArray = (object[])Data;
+        }
+
         return com.AS_DataRequest(ProviderName, DataArray);
       }
       catch (FaultException fe) { throw new COMException(fe.Message); }
@@ -256,19 +256,19 @@ namespace KactusGateway
     public int Generic(object pDataIN, out object pDataOUT)
     {
       object[] dataIN;
-      // Same DBNull handling as AS_DataRequest; only DBNull or an object array is accepted.
-      if (pDataIN is System.DBNull)
-      {
-        dataIN = new object[1];
-        dataIN[0] = "";
-      }
-      else
-      {
-        dataIN = (object[])pDataIN;
-      }
-
       try
       {
+        // Same DBNull handling as AS_DataRequest; only DBNull or an object array is accepted.
+        if (pDataIN is System.DBNull)
+        {
+          dataIN = new object[1];
+          dataIN[0] = "";
+        }
+        else
+        {
+          dataIN = (object[])pDataIN;
+        }
+
         object[] lObjDataOUT;
         int result = com.Generic(dataIN, out lObjDataOUT);
 

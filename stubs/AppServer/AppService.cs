@@ -1,5 +1,7 @@
 // Stand-in for the remote app server: hosts IAppServiceContract over net.tcp, one instance a
 // session, and answers from what it receives and what the session keeps. No part of the product.
+// Values in object slots travel as strings (a delta or record set is its rows joined by commas):
+// Mono serializes no object[] there, ServiceKnownType or not.
 namespace AppServer
 {
   using KactusGateway.ServiceReference;
@@ -7,7 +9,7 @@ namespace AppServer
   using System.Collections.Generic;
   using System.ServiceModel;
 
-  [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+  [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
   public class AppService : IAppServiceContract
   {
     private static string user;
@@ -72,18 +74,15 @@ namespace AppServer
       providerParams[ProviderName] = Params;
       object data;
       records.TryGetValue(ProviderName, out data);
-      RecsOut = data is object[] ? ((object[])data).Length : 0;
-      OwnerData = new object[] { CommandText, Params };
+      RecsOut = data == null ? 0 : data.ToString().Split(',').Length;
+      OwnerData = CommandText.Trim() + "(" + string.Join(",", Params) + ")";
       return data;
     }
 
     public object AS_DataRequest(string ProviderName, object[] Data)
     {
       RequireLogin();
-      object[] answer = new object[Data.Length + 1];
-      answer[0] = ProviderName;
-      Data.CopyTo(answer, 1);
-      return answer;
+      return ProviderName + "[" + Data.Length + "]: " + string.Join(",", Data);
     }
 
     public object AS_GetProviderNames()
@@ -95,13 +94,13 @@ namespace AppServer
     public object AS_GetParams(string ProviderName, ref object OwnerData)
     {
       RequireLogin();
-      return providerParams[ProviderName];
+      return string.Join(",", providerParams[ProviderName]);
     }
 
     public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
     {
       RequireLogin();
-      return ((object[])records[ProviderName])[(int)Row];
+      return records[ProviderName].ToString().Split(',')[(int)Row];
     }
 
     public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
