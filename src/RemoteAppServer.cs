@@ -401,8 +401,11 @@ namespace KactusGateway
     {
       this.g_valueA = valueA;
       this.g_valueB = valueB;
-      // Both values go to ServiceWrapper unchanged.
+      // Both values go to ServiceWrapper unchanged; the channel it replaces is aborted so its
+      // connection does not stay open.
+      IAppServiceContract previous = com;
       com = new ServiceWrapper<IAppServiceContract>(valueA, valueB).Channel;
+      if (previous != null) { ((IClientChannel)previous).Abort(); }
     }
 
     /* Cierre programático del programa */
