@@ -1,7 +1,5 @@
 namespace KactusGateway
 {
-  using System;
-  using System.ServiceModel;
   using System.Runtime.InteropServices;
 
   /// <summary>

@@ -4,10 +4,8 @@ namespace KactusGateway
   using KactusDiscovery;
   using ServiceReference;
   using System;
-  using System.Runtime;
   using System.Runtime.InteropServices;
   using System.ServiceModel;
-  using System.ServiceModel.Channels;
 
   /// <summary>
   /// COM-visible bridge to the remote server; Set_Appserver must run before any other call, because
