@@ -92,9 +92,8 @@ namespace KactusGateway
       if (CommandText == null) { CommandText = ""; }
       if (Params is System.DBNull) { Params = ""; }
       object[] ParamsArray;
-      // The DBNull check is redundant after the line above, since Params is already a string then;
-      // any non-array value is wrapped as a one-element array.
-      if (Params is object[] && !(Params is System.DBNull))
+      // Any non-array value, DBNull already turned into "" above, is wrapped as a one-element array.
+      if (Params is object[])
       {
         ParamsArray = (object[])Params;
       }
