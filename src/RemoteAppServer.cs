@@ -322,8 +322,7 @@ namespace KactusGateway
       try
       {
         object[] lObjDataIN = (object[])pDataIN;
-        int result = com.GenerarRMT(lObjDataIN);
-        return result;
+        return com.GenerarRMT(lObjDataIN);
       }
       catch (FaultException fe) { throw new COMException(fe.Message); }
       catch (CommunicationException ce) { throw new COMException(ce.GetType().FullName + "  " + Message); }
